@@ -1,0 +1,13 @@
+/*
+ * The Home page: the PST file list and its commands, all bound to HomeViewModel.
+ */
+namespace PSTCompress.Views
+{
+    public partial class HomeView
+    {
+        public HomeView()
+        {
+            InitializeComponent();
+        }
+    }
+}
