@@ -47,7 +47,7 @@ namespace PSTCompress.Views
                     // here before any controller is created.
                     if (string.IsNullOrEmpty(_productKey))
                     {
-                        MessageBox.Show("Please select a valid file path.", CToolDetails.ToolTile, MessageBoxButton.OK, MessageBoxImage.Warning);
+                        MessageBox.Show("Please enter a valid license key.", CToolDetails.ToolTile, MessageBoxButton.OK, MessageBoxImage.Warning);
                         return;
                     }
 
