@@ -650,7 +650,7 @@ namespace PSTCompress.ViewModels
         /// Writes each matching, non-empty attachment under DestinationPath\&lt;PST
         /// name&gt;_Attachments\&lt;subject&gt;, either as the raw file or as a single-entry zip.
         /// Messages that share a subject share one folder, and a file of the same name already
-        /// there is replaced.
+        /// there is kept: the new one takes the first free "name (n)" instead.
         /// </summary>
         private void SaveAttachments(MapiMessage msg, string pstFileName, bool compress)
         {
@@ -700,7 +700,7 @@ namespace PSTCompress.ViewModels
                 {
                     // The zip is named after the attachment without its extension. Example:
                     // report.pdf gives report.zip, which holds report.pdf.
-                    string zipFilePath = System.IO.Path.Combine(
+                    string zipFilePath = GetFreeFilePath(
                         subjectFolderPath,
                         System.IO.Path.GetFileNameWithoutExtension(safeFileName) + ".zip");
 
@@ -708,7 +708,7 @@ namespace PSTCompress.ViewModels
                 }
                 else
                 {
-                    string normalFilePath = System.IO.Path.Combine(subjectFolderPath, safeFileName);
+                    string normalFilePath = GetFreeFilePath(subjectFolderPath, safeFileName);
                     System.IO.File.WriteAllBytes(normalFilePath, attachmentBytes);
                 }
             }
@@ -810,6 +810,19 @@ namespace PSTCompress.ViewModels
                     entryStream.Write(fileBytes, 0, fileBytes.Length);
                 }
             }
+        }
+
+        /// <summary>
+        /// Returns folder\fileName, or the first free "name (n).ext" beside it when that file
+        /// exists. Example: a second report.pdf becomes "report (1).pdf".
+        /// </summary>
+        private static string GetFreeFilePath(string folder, string fileName)
+        {
+            string path = System.IO.Path.Combine(folder, fileName);
+            for (int n = 1; System.IO.File.Exists(path); n++)
+                path = System.IO.Path.Combine(folder,
+                    $"{System.IO.Path.GetFileNameWithoutExtension(fileName)} ({n}){System.IO.Path.GetExtension(fileName)}");
+            return path;
         }
         /// <summary>
         /// Prefers LongFileName, then FileName, then a 1-based placeholder. Example: index 0 with
@@ -1454,8 +1467,9 @@ namespace PSTCompress.ViewModels
         {
             // Markers are tried in list order, not by position, and the body is cut before the
             // first marker found past the start. A match at index 0 is ignored, so a body that
-            // begins with a marker is not emptied. Matching ignores case and does not require the
-            // marker to start a line. Example: "Thanks\nFrom: x" becomes "Thanks".
+            // begins with a marker is not emptied. Matching ignores case, a marker must start a
+            // line, and "On " counts only with "wrote:" later on its line. Example:
+            // "Thanks\nFrom: x" becomes "Thanks".
             if (string.IsNullOrWhiteSpace(msg.Body))
                 return;
 
@@ -1463,15 +1477,16 @@ namespace PSTCompress.ViewModels
 
             string[] markers =
             {
-                "-----Original Message-----",
-                "From:",
-                "On ",
-                "Sent:"
+                "^-----Original Message-----",
+                "^From:",
+                "^On .*wrote:",
+                "^Sent:"
             };
 
             foreach (var marker in markers)
             {
-                int idx = body.IndexOf(marker, StringComparison.OrdinalIgnoreCase);
+                var match = Regex.Match(body, marker, RegexOptions.IgnoreCase | RegexOptions.Multiline);
+                int idx = match.Success ? match.Index : -1;
 
                 if (idx > 0)
                 {

@@ -167,6 +167,11 @@ public class CompressViewModelTests
         Assert.Equal(new[] { "Attachment_3", "small.PDF" }, Directory.GetFiles(subjectFolder).Select(Path.GetFileName).Order());
         Assert.Equal(1024, new FileInfo(Path.Combine(subjectFolder, "small.PDF")).Length);
 
+        var other = new MapiMessage { Subject = "Report Q1/Q2" };
+        other.Attachments.Add("small.PDF", new byte[7]);
+        Call(compress, "SaveAttachments", other, "box.pst", false);
+        Assert.Equal(new long[] { 7, 1024 }, Directory.GetFiles(subjectFolder, "small*.PDF").Select(f => new FileInfo(f).Length).Order());
+
         Call(compress, "SaveAttachments", WithAttachments(), "box.pst", true);
         using var zip = ZipFile.OpenRead(Path.Combine(subjectFolder, "small.zip"));
         Assert.Equal("small.PDF", zip.Entries.Single().FullName);
@@ -203,6 +208,8 @@ public class CompressViewModelTests
         Assert.Equal("Thanks", Trim("Thanks\nFrom: x"));
         Assert.Equal("Hi\nSent: today", Trim("Hi\nSent: today\n-----Original Message-----\nold"));
         Assert.Equal("From: me\nhello", Trim("From: me\nhello"));
+        Assert.Equal("Ask Jon to call\nOn Monday we start.", Trim("Ask Jon to call\nOn Monday we start."));
+        Assert.Equal("Yes", Trim("Yes\r\nOn Mon, 6 May 2024, Ann wrote:\r\n> Ready?"));
     }
 
     [Fact]
