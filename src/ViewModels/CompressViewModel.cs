@@ -52,7 +52,7 @@ namespace PSTCompress.ViewModels
         /// </summary>
         private readonly List<PSTCompress.ViewModels.SummaryViewModel.DateRangeModel> _dateRanges;
         /// <summary>
-        /// Holds one row per selected file. Rows are looked up by FileName while processing, and
+        /// Holds one row per selected file. Rows are looked up by index while processing, and
         /// their counters are changed only inside dispatcher calls.
         /// </summary>
         public ObservableCollection<ProcessedFileInfo> ProcessedFiles { get; set; } = new();
@@ -189,7 +189,7 @@ namespace PSTCompress.ViewModels
         /// <summary>
         /// Null date ranges and a null duplicate field map become empty collections, so later
         /// checks need no null tests. The worker starts with Task.Run before the grid rows are
-        /// loaded. ProcessCompressAsync skips any file whose row it cannot find by name.
+        /// loaded. ProcessCompressAsync skips any file whose row it cannot find.
         /// </summary>
         public CompressViewModel(List<PstFile> selectedFiles, ObservableCollection<SourceNode> nodes, string destinationPath,
           bool isRemoveAttachments, bool isRemoveAndSaveAttachments, bool isCompressAttachments, bool isRemoveAndCompressAttachments,
@@ -468,8 +468,8 @@ namespace PSTCompress.ViewModels
         /// <summary>
         /// Copies the messages of this one folder only; subfolders arrive as their own selected
         /// paths. Cancellation is rethrown at both catch levels so it reaches ProcessCompressAsync.
-        /// Any other error is counted and logged per message, or logged once for the whole folder,
-        /// and the run moves on.
+        /// Any other error is counted and logged per message, or counted and logged once for the
+        /// whole folder, and the run moves on.
         /// </summary>
         private void ProcessFolderItems(
             PersonalStorage inputPst,
@@ -510,24 +510,21 @@ namespace PSTCompress.ViewModels
 
                             bool duplicateApplicable = IsDuplicateFilterApplicableForItem(msg);
                             bool isDuplicate = false;
+                            string duplicateKey = null;
 
-                            // The first item with a given key is recorded and copied; later items
-                            // with the same key are marked as duplicates. An empty key means no
-                            // selected field had a value, so the item is neither checked nor
+                            // The first item with a given key is copied and then recorded; later
+                            // items with the same key are marked as duplicates. An empty key means
+                            // no selected field had a value, so the item is neither checked nor
                             // recorded.
                             if (_skipDuplicateItems && duplicateApplicable)
                             {
-                                var duplicateKey = GetDuplicateKey(msg);
+                                duplicateKey = GetDuplicateKey(msg);
 
                                 if (!string.IsNullOrWhiteSpace(duplicateKey))
                                 {
                                     if (_duplicateChecker.Contains(duplicateKey))
                                     {
                                         isDuplicate = true;
-                                    }
-                                    else
-                                    {
-                                        _duplicateChecker.Add(duplicateKey);
                                     }
                                 }
                             }
@@ -601,6 +598,8 @@ namespace PSTCompress.ViewModels
                             }
                             // SAVE MESSAGE
                             outputFolder.AddMessage(msg);
+                            if (!string.IsNullOrWhiteSpace(duplicateKey))
+                                _duplicateChecker.Add(duplicateKey);
                             // Items whose type is unchecked reach this point unchanged. savedCount
                             // counts only messages actually added, so date-filtered items and
                             // duplicates do not use up the trial allowance.
@@ -642,6 +641,10 @@ namespace PSTCompress.ViewModels
             }
             catch (Exception ex)
             {
+                System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                {
+                    gridRow.FailCount++;
+                });
                 CLogger.GetObject().WriteLog(ex.Message, 789, "ProcessFolderItems");
             }
         }
@@ -1643,8 +1646,9 @@ namespace PSTCompress.ViewModels
                     _cts.Token.ThrowIfCancellationRequested();
 
 
-                    // Rows are matched by FileName, and a file without a row is skipped.
-                    var gridRow = ProcessedFiles.FirstOrDefault(x => x.FileName == pstFile.FileName);
+                    // Rows are filled in the order of the selected files, so a file's row is found
+                    // by its index; a file without a row is skipped.
+                    var gridRow = ProcessedFiles.ElementAtOrDefault(selectedFiles.IndexOf(pstFile));
                     if (gridRow == null) continue;
 
                     await System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
@@ -1784,11 +1788,12 @@ namespace PSTCompress.ViewModels
                     }
                 }
 
-                // The run counts as failed only when every row ended Failed. One row with any
-                // other status, or an empty grid, gives the completed message. Example: 3 files
-                // with 2 failed still report completion.
+                // The run counts as failed only when every row ended Failed. Otherwise the
+                // Completed status and the success message need every row Completed. Example: 3
+                // files with 2 failed report a partial run with some files not compressed.
                 allFailed = ProcessedFiles.Any() &&
                 ProcessedFiles.All(x => x.Status == "Failed");
+                bool allCompleted = ProcessedFiles.All(x => x.Status == "Completed");
 
 
                 await System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
@@ -1811,10 +1816,10 @@ namespace PSTCompress.ViewModels
                     }
                     else
                     {
-                        Status = "Completed";
+                        Status = allCompleted ? "Completed" : "Partially completed";
 
                         System.Windows.MessageBox.Show(
-                            $"All PST File(s) compress successfully.",
+                            allCompleted ? $"All PST File(s) compress successfully." : "Process completed. Some PST file(s) were not compressed.",
                             CToolDetails.ToolName,
                             System.Windows.MessageBoxButton.OK,
                             System.Windows.MessageBoxImage.Information);
@@ -1825,15 +1830,15 @@ namespace PSTCompress.ViewModels
             }
             catch (OperationCanceledException)
             {
-                // Every row is relabelled Stopped by User, including rows that had already
-                // completed.
+                // Rows that had not finished are relabelled Stopped by User; Completed and Failed
+                // rows keep their outcome.
                 await System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
                 {
                     Status = "Stopped by User";
                     IsProcessing = false;
                     IsCompleted = true;
 
-                    foreach (var item in ProcessedFiles)
+                    foreach (var item in ProcessedFiles.Where(x => x.Status != "Completed" && x.Status != "Failed"))
                     {
                         item.Status = "Stopped by User";
                     }
