@@ -313,8 +313,7 @@ namespace PSTCompress.ViewModels
             }
             catch (Exception ex)
             {
-                CLogger lobj_Log = CLogger.GetObject();
-                lobj_Log.WriteLog(ex.Message, 233, "GetTotalSelectedItems");
+                CLogger.GetObject().WriteLog(ex.Message, 233, "GetTotalSelectedItems");
                 return 0;
             }
 
@@ -1531,8 +1530,7 @@ namespace PSTCompress.ViewModels
             }
             catch (Exception ex)
             {
-                CLogger lobj_Log = CLogger.GetObject();
-                lobj_Log.WriteLog(ex.Message, 1651, "ApplyFolderContainerClass");
+                CLogger.GetObject().WriteLog(ex.Message, 1651, "ApplyFolderContainerClass");
             }
         }
 
@@ -1783,8 +1781,7 @@ namespace PSTCompress.ViewModels
 
 
                         });
-                        CLogger lobj_Log = CLogger.GetObject();
-                        lobj_Log.WriteLog(ex.Message, 487, "ProcessCompressAsync");
+                        CLogger.GetObject().WriteLog(ex.Message, 487, "ProcessCompressAsync");
                     }
                 }
 
@@ -1860,8 +1857,7 @@ namespace PSTCompress.ViewModels
                     IsCompleted = true;
                 });
 
-                CLogger lobj_Log = CLogger.GetObject();
-                lobj_Log.WriteLog(ex.Message, 549, "ProcessCompressAsync");
+                CLogger.GetObject().WriteLog(ex.Message, 549, "ProcessCompressAsync");
 
                 System.Windows.MessageBox.Show(
                     ex.Message,

@@ -164,8 +164,7 @@ namespace  PSTCompress.ViewModels
                             catch (Exception ex)
                             {
                                 
-                                CLogger funlogger = CLogger.GetObject();
-                                funlogger.WriteLog(ex.Message);
+                                CLogger.GetObject().WriteLog(ex.Message);
                             }
                         }
                     }
@@ -174,8 +173,7 @@ namespace  PSTCompress.ViewModels
                 {
                     // Reached only for failures outside the per-file loop, such as opening the
                     // dialog. Errors for a single file are caught inside the loop and only logged.
-                    CLogger funlogger = CLogger.GetObject();
-                   funlogger.WriteLog(ex.Message);
+                    CLogger.GetObject().WriteLog(ex.Message);
                     MessageBox.Show(
                         "Unable to read PST file. It may be corrupted or already open.",
                        PSTCompress.ToolDetails.CToolDetails.ToolName,
@@ -232,16 +230,14 @@ namespace  PSTCompress.ViewModels
                             }
                             catch (Exception ex)
                             {
-                                CLogger lobjLogs = CLogger.GetObject();
-                                lobjLogs.WriteLog(ex.Message);
+                                CLogger.GetObject().WriteLog(ex.Message);
                             }
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    CLogger funlogger = CLogger.GetObject();
-                    funlogger.WriteLog(ex.Message);
+                    CLogger.GetObject().WriteLog(ex.Message);
                     MessageBox.Show(
                         "Unable to read PST files from folder.",
                        PSTCompress.ToolDetails.CToolDetails.ToolName,
@@ -273,8 +269,7 @@ namespace  PSTCompress.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    CLogger funlogger = CLogger.GetObject();
-                    funlogger.WriteLog(ex.Message);
+                    CLogger.GetObject().WriteLog(ex.Message);
 
                     MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
@@ -305,8 +300,7 @@ namespace  PSTCompress.ViewModels
             }
             catch(Exception ex)
             {
-                CLogger funlogger = CLogger.GetObject();
-                funlogger.WriteLog(ex.Message);
+                CLogger.GetObject().WriteLog(ex.Message);
             }
         }
         private void RemoveAll()
@@ -329,8 +323,7 @@ namespace  PSTCompress.ViewModels
             }
             catch(Exception ex)
             {
-                CLogger funlogger = CLogger.GetObject();
-                funlogger.WriteLog(ex.Message);
+                CLogger.GetObject().WriteLog(ex.Message);
             }
         }
         /// <summary>
@@ -393,8 +386,7 @@ namespace  PSTCompress.ViewModels
             }
             catch(Exception ex)
             {
-                CLogger funlogger = CLogger.GetObject();
-                funlogger.WriteLog(ex.Message);
+                CLogger.GetObject().WriteLog(ex.Message);
             }
         }
         private bool _isAllSelected;

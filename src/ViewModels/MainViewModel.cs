@@ -55,8 +55,7 @@ namespace PSTCompress.ViewModels
         /// </summary>
         private void About(object parameter)
         {
-            aboutus lobjabout = new aboutus();
-            lobjabout.ShowDialog();
+            new aboutus().ShowDialog();
         }
 
         /// <summary>
