@@ -9,7 +9,7 @@ namespace PSTCompress.Models
     public class PstFile : ViewModelBase
     {
         public static bool IsPasswordProtected { get; set; }
-        public static string Passwordnew { get; set; }
+        public static string Password { get; set; }
 
         public string Path { get; set; }
         public string FileName { get; set; }

@@ -1298,13 +1298,13 @@ namespace PSTCompress.ViewModels
                     if (IsDupFieldSelected("Journals", "Subject"))
                         AddPartIfValue(parts, "SUB:", msg.Subject);
 
-                    var journaltask = msg.ToMapiMessageItem() as MapiJournal;
+                    var journal = msg.ToMapiMessageItem() as MapiJournal;
 
                     if (IsDupFieldSelected("Journals", "Company"))
                         AddPartIfValue(
                             parts,
                             "COMPANY:",
-                            journaltask?.Companies == null ? null : string.Join(";", journaltask.Companies));
+                            journal?.Companies == null ? null : string.Join(";", journal.Companies));
 
                     if (IsDupFieldSelected("Journals", "Body"))
                         AddPartIfValue(parts, "BODY:", msg.Body);
@@ -1313,7 +1313,7 @@ namespace PSTCompress.ViewModels
                         AddPartIfValue(parts, "CAT:", GetCategoriesValue(msg));
 
                     if (IsDupFieldSelected("Journals", "Entry Types"))
-                        AddPartIfValue(parts, "ENTRY:", journaltask?.Description);
+                        AddPartIfValue(parts, "ENTRY:", journal?.Description);
 
                     if (IsDupFieldSelected("Journals", "Start"))
                     {

@@ -117,12 +117,12 @@ namespace  PSTCompress.ViewModels
                                     if (store.Store.IsPasswordProtected)
                                     {
                                         PstFile.IsPasswordProtected = true;
-                                        string Mypassword = AskPstPassword(Path.GetFileName(fileName));
+                                        string password = AskPstPassword(Path.GetFileName(fileName));
 
                                         // AskPstPassword returns null when the dialog is closed
                                         // without confirming, so both cancelling and entering only
                                         // spaces end here and skip the file.
-                                        if (string.IsNullOrWhiteSpace(Mypassword))
+                                        if (string.IsNullOrWhiteSpace(password))
                                         {
                                             MessageBox.Show(
                                                 "Password is required for this PST file.",
@@ -136,7 +136,7 @@ namespace  PSTCompress.ViewModels
                                         // The entered text is checked against the store itself.
                                         // Only a password the store accepts is kept and lets the
                                         // file be added.
-                                        if (!store.Store.IsPasswordValid(Mypassword))
+                                        if (!store.Store.IsPasswordValid(password))
                                         {
                                             MessageBox.Show(
                                                 "Invalid PST password. Please enter correct password.",
@@ -147,7 +147,7 @@ namespace  PSTCompress.ViewModels
                                             continue;
                                         }
 
-                                        PstFile.Passwordnew = Mypassword;
+                                        PstFile.Password = password;
                                     }
 
                                     // Subscribing right after adding keeps the select-all flag in
